@@ -23,7 +23,7 @@ public class Music : MonoBehaviour {
         }
     }
 
-    public void Play(string nickname, bool bg) {
+    public void Play(string nickname, bool bg = false) {
         if (bg) {
             BGsource.clip = dic[nickname];
             BGsource.Play();

@@ -52,6 +52,12 @@ public class Player {
     public float refreshCost;
 }
 
+public enum Job {
+    Graduate,
+    Director,
+    Manager
+}
+
 [Serializable]
 public class MagicBox {
     public string nickName;
