@@ -794,6 +794,8 @@ public class ViewStock : MonoBehaviour
 		music.Play ("UI操作按键音");
 		if (restart)
 		{
+			// Bankruptcy stopped the clock; the new scene needs it running.
+			Time.timeScale = 1;
 			SceneManager.LoadScene("Start");
 		}
 		else
