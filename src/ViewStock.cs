@@ -264,7 +264,7 @@ public class ViewStock : MonoBehaviour
 			if (st.content == next) {
 				st.rose = UnityEngine.Random.Range (st.minPercent, st.maxPercent);
 				
-				st.rose = st.attribute ? 1 : -1;
+				st.rose *= st.attribute ? 1 : -1;
 				Debug.Log (st.nickName+(st.attribute?"上涨":"下跌"));
 
 			}
