@@ -348,6 +348,11 @@ public class ViewStock : MonoBehaviour
 				}
 			}
 		}
+		// Slots past the last one written held stocks that are sold out now.
+		for (int k = index + 1; k <= 7; k++)
+		{
+			PlayerPrefs.SetString (k.ToString(), string.Empty);
+		}
 		player.allGold = player.currentGold + gold;
 		UpdateUI ();
 		//选择下一个新闻
