@@ -175,23 +175,23 @@ public class ViewStock : MonoBehaviour
 		}
 		// Magnitudes get a K/M/B/T suffix with two decimals, and the sign is added back
 		// afterwards. For example, 1500 gives "1.50K", and 2000 gives "2K" once ".00" is stripped.
-		if (n >= 0 && n < 999)
+		if (n >= 0 && n <= 999)
 		{
 			s = n.ToString ("F2");
 		}
-		else if (n > 999 && n < 999999)
+		else if (n > 999 && n <= 999999)
 		{
 			s = (n / 1000).ToString ("F2") + "K";
 		}
-		else if (n > 999999 && n < 999999999)
+		else if (n > 999999 && n <= 999999999)
 		{
 			s = (n / 1000000).ToString ("F2") + "M";
 		}
-		else if (n > 999999999 && n < 999999999999)
+		else if (n > 999999999 && n <= 999999999999)
 		{
 			s = (n / 1000000000).ToString("F2") + "B";
 		}
-		else if (n > 999999999999 && n < 999999999999999)
+		else if (n > 999999999999 && n <= 999999999999999)
 		{
 			s = (n / 1000000000000).ToString("F2") + "T";
 		}

@@ -254,6 +254,12 @@ public class JobTests {
         Assert.Equal(6, st.count);
         Assert.Equal(cash + 4 * st.currentPrice, Play.Cash, 6);
         Assert.False(Play.Shown("Stock/SellPanel"));
+
+        // A loss of exactly 999 on the six left.
+        st.averageCost = 176.5;
+        st.currentPrice = 10;
+        Play.Do("click " + node + "/sell_buy/Sell");
+        Assert.Equal("-999", Play.Text("Stock/SellPanel/LoseText"));
     }
 
     [Fact]
