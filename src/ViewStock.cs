@@ -1061,9 +1061,8 @@ public class ViewStock : MonoBehaviour
 			add++;
 			if (index < l.Count - 1)
 			{
-				this.r.rank = before + 2;
 				add++;
-				rr.text += GetNum(this.r.rank);
+				rr.text += GetNum(before + 2);
 				nn.text += l[index + 1].nickName;
 				gg.text += GetNum(l[index + 1].gold);
 			}

@@ -300,6 +300,11 @@ public class JobTests {
         Assert.Equal(list, Play.Text("Stock/Ranklist/Image/nickname"));
         Play.Do("click Stock/Ranklist/player");
         Assert.Equal("暂未开放", Play.Tip);
+
+        // Twelfth, between 6.5B and 3.2B: the entry below doesn't take the player's rank.
+        Play.Game.player.currentGold = 5e9;
+        Play.Do("click Stock/RolePanel/RefreshButton");
+        Assert.Equal("财富排名:12", Play.Text("Stock/RolePanel/Role1/Ranklist"));
     }
 
     [Fact]
