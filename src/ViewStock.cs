@@ -389,7 +389,7 @@ public class ViewStock : MonoBehaviour
 		// duplicate pick. This needs at least seven stocks in the dictionary, or the retries never
 		// end.
 		for (int j = 0; j < 7; j++) {
-			if (lsl.Count == 7)
+			if (lsl.Count >= 7)
 				break;
 			Stock s = valueList [UnityEngine.Random.Range (0, valueList.Count)];
 			bool contain = false;
