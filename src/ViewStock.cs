@@ -947,7 +947,7 @@ public class ViewStock : MonoBehaviour
 		int index = UnityEngine.Random.Range(0,nicklist.Count);
 		// The line break carried over from the text asset is stripped from the name.
 		string newName = nicklist[index].Replace("\r\n", string.Empty);
-		nicklist.Remove(newName);
+		nicklist.RemoveAt(index);
 		return newName;
 	}
 
