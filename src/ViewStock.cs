@@ -20,8 +20,6 @@ public class ViewStock : MonoBehaviour
 	public bool finish = false;
 	public List<Rank> playerlist = new List<Rank>();
 	public List<string> nicklist;
-	private bool addd = true;
-	private Dictionary<string, double> mnickname = new Dictionary<string, double>();
 
 	public void StartGame(Job job = Job.Director)
 	{
