@@ -241,7 +241,7 @@ public class ViewStock : MonoBehaviour
 		if (date == endDate)
 		{
 			Ranklist(2);
-			ShowTip("经过了一年的努力\n你的财富排名达到了世界" +GetNum(r.rank)+"位\n合计拥有了"+ GetNum (r.gold) + "元");
+			ShowTip("经过了一年的努力\n你的财富排名达到了世界" +GetNum(playerRank.rank)+"位\n合计拥有了"+ GetNum (playerRank.gold) + "元");
 		}
 		int i= int.Parse(player.da);
 		i = i + 1;
@@ -547,10 +547,10 @@ public class ViewStock : MonoBehaviour
 	{
 		transform.Find("End/Finish").GetComponent<Button>().onClick.AddListener(() => {
 			Ranklist(2);
-			GetComponentInParent<HelloBmob> ().UpdateRank (r);
+			GetComponentInParent<HelloBmob> ().UpdateRank (playerRank);
 		});
 		transform.Find("RolePanel/BG/Show").GetComponent<Button>().onClick.AddListener(() => {
-			transform.Find("ShowRole/Image/InputField").GetComponent<InputField>().text = r.nickName;
+			transform.Find("ShowRole/Image/InputField").GetComponent<InputField>().text = playerRank.nickName;
 			transform.Find("ShowRole").gameObject.SetActive(true);
 			transform.Find("RolePanel/BG/RedPoint").gameObject.SetActive(false);
 		});
@@ -567,7 +567,7 @@ public class ViewStock : MonoBehaviour
 			}
 			else
 			{
-				r.nickName = input;
+				playerRank.nickName = input;
 				player.nickName = input;
 			}
 		});
@@ -712,7 +712,7 @@ public class ViewStock : MonoBehaviour
 		Ranklist(2);
 		UseText(transform.Find("RolePanel/Role1/Job").GetComponent<Text>(), "职业:" + job);
 		UseText(transform.Find("RolePanel/Role1/Time").GetComponent<Text>(), player.time + "");
-		UseText(transform.Find("RolePanel/Role1/Ranklist").GetComponent<Text>(), "财富排名:" + GetNum(r.rank));
+		UseText(transform.Find("RolePanel/Role1/Ranklist").GetComponent<Text>(), "财富排名:" + GetNum(playerRank.rank));
 		UseText(transform.Find("RolePanel/Role2/Salary").GetComponent<Text>(), "周薪酬:" + GetNum(player.weekIncome));
 		UseText(transform.Find("RolePanel/Role2/Cost").GetComponent<Text>(), "周开销:" + GetNum(player.weekPay));
 		UseText(transform.Find("RolePanel/Role2/AllGold").GetComponent<Text>(), "总资产:" + GetNum(player.allGold));
@@ -953,15 +953,15 @@ public class ViewStock : MonoBehaviour
 	{
 		// The player's own entry is added to the same list as the config entries. Its starting
 		// rank value keeps it past the top ten until UpdateRank recomputes it.
-		r = new Rank();
-		r.nickName = save ? player.nickName : GetNickName();
-		r.gold = player.currentGold;
-		r.rank = 600000000;
+		playerRank = new Rank();
+		playerRank.nickName = save ? player.nickName : GetNickName();
+		playerRank.gold = player.currentGold;
+		playerRank.rank = 600000000;
 		string path = "Config/Ranklist";
 		TextAsset t = Resources.Load<TextAsset>(path);
 		string[] lines = t.text.Split('*');
 		rank = new List<Rank>();
-		rank.Add(r);
+		rank.Add(playerRank);
 		for (int i = 1; i < lines.Length; i++)
 		{
 			string[] body = lines[i].Split('#');
@@ -984,18 +984,18 @@ public class ViewStock : MonoBehaviour
 			ShowTip("暂未开放");
 			return;
 		}
-		Text rr = transform.Find("Ranklist/Image/rank").GetComponent<Text>();
-		Text nn = transform.Find("Ranklist/Image/nickname").GetComponent<Text>();
-		Text gg = transform.Find("Ranklist/Image/gold").GetComponent<Text>();
+		Text rankText = transform.Find("Ranklist/Image/rank").GetComponent<Text>();
+		Text nickNameText = transform.Find("Ranklist/Image/nickname").GetComponent<Text>();
+		Text goldText = transform.Find("Ranklist/Image/gold").GetComponent<Text>();
 		Image localImage = transform.Find("Ranklist/local").GetComponent<Image>();
 		Image playerImage = transform.Find("Ranklist/player").GetComponent<Image>();
-		rr.text = string.Empty;
-		nn.text = string.Empty;
-		gg.text = string.Empty;
+		rankText.text = string.Empty;
+		nickNameText.text = string.Empty;
+		goldText.text = string.Empty;
 		// The player's gold is synced to current total assets before sorting, so the board
 		// reflects today's wealth.
-		r.gold = player.allGold;
-		List<Rank> l = rank.OrderByDescending(t => t.gold).ToList();
+		playerRank.gold = player.allGold;
+		List<Rank> board = rank.OrderByDescending(t => t.gold).ToList();
 
 		if (state == 0)
 		{
@@ -1007,12 +1007,12 @@ public class ViewStock : MonoBehaviour
 		{
 			localImage.sprite = Resources.Load<Sprite>("Config/Icon/世界富豪排行榜蓝");
 			playerImage.sprite = Resources.Load<Sprite>("Config/Icon/玩家排行榜灰");
-			UpdateRank(rr, nn, gg, l);
+			UpdateRank(rankText, nickNameText, goldText, board);
 		}
 	}
-	private void UpdateRank(Text rr,Text nn,Text gg,List<Rank> l)
+	private void UpdateRank(Text rankText,Text nickNameText,Text goldText,List<Rank> board)
 	{
-		RectTransform r = transform.Find("Ranklist/Image/Selection").GetComponent<RectTransform>();
+		RectTransform selection = transform.Find("Ranklist/Image/Selection").GetComponent<RectTransform>();
 		Vector2 v = new Vector2(200,-117);
 		int add = -1;
 		bool isAdd = false;
@@ -1020,7 +1020,7 @@ public class ViewStock : MonoBehaviour
 		for (int i = 0; i < 10; i++)
 		{
 			// This assumes the list holds at least ten entries.
-			Rank rs = l[i];
+			Rank rs = board[i];
 			rs.rank = (i + 1);
 			add++;
 			if (player.allGold > rs.gold && !isAdd)
@@ -1029,59 +1029,59 @@ public class ViewStock : MonoBehaviour
 				// Rows are 30 units apart. The selection bar moves to the first top-ten row whose
 				// gold the player exceeds.
 				v.y = -163 - (add - 1) * 30;
-				r.anchoredPosition = v;
+				selection.anchoredPosition = v;
 			}
-			rr.text += GetNum(rs.rank,true) + "\n";
-			nn.text += rs.nickName + "\n";
-			gg.text += GetNum(rs.gold) + "\n";
+			rankText.text += GetNum(rs.rank,true) + "\n";
+			nickNameText.text += rs.nickName + "\n";
+			goldText.text += GetNum(rs.gold) + "\n";
 		}
 		// Outside the top ten, the board shows the player's neighbours: the entry above, the
 		// player, and the entry below if one exists.
-		if (this.r.rank > 10 || !isAdd)
+		if (playerRank.rank > 10 || !isAdd)
 		{
-			rr.text += "……\n";
-			nn.text += "……\n";
-			gg.text += "……\n";
-			int index = l.IndexOf(this.r);
-			double before = l[index - 1].rank;
-			if (this.r.rank > 11)
+			rankText.text += "……\n";
+			nickNameText.text += "……\n";
+			goldText.text += "……\n";
+			int index = board.IndexOf(playerRank);
+			double before = board[index - 1].rank;
+			if (playerRank.rank > 11)
 			{
-					this.r.rank = before;
+					playerRank.rank = before;
 					add++;
-					rr.text += GetNum(this.r.rank)+ "\n";
-					nn.text += l[index - 1].nickName + "\n";
-					gg.text += GetNum(l[index - 1].gold)+ "\n";
+					rankText.text += GetNum(playerRank.rank)+ "\n";
+					nickNameText.text += board[index - 1].nickName + "\n";
+					goldText.text += GetNum(board[index - 1].gold)+ "\n";
 			}
-			this.r.rank = before + 1;
-			rr.text += GetNum(this.r.rank) + "\n";
-			nn.text += this.r.nickName + "\n";
-			gg.text += GetNum(this.r.gold) + "\n";
+			playerRank.rank = before + 1;
+			rankText.text += GetNum(playerRank.rank) + "\n";
+			nickNameText.text += playerRank.nickName + "\n";
+			goldText.text += GetNum(playerRank.gold) + "\n";
 			add++;
-			if (index < l.Count - 1)
+			if (index < board.Count - 1)
 			{
 				add++;
-				rr.text += GetNum(before + 2);
-				nn.text += l[index + 1].nickName;
-				gg.text += GetNum(l[index + 1].gold);
+				rankText.text += GetNum(before + 2);
+				nickNameText.text += board[index + 1].nickName;
+				goldText.text += GetNum(board[index + 1].gold);
 			}
 			v.y -= add * 30;
-			r.anchoredPosition = v;
+			selection.anchoredPosition = v;
 		}
 	}
 
 	private DateTime date;
 	private float currentCount;
 	public List<Rank> rank;
-	private Rank r;
+	private Rank playerRank;
 	private void Finish()
 	{
-		Text rr = transform.Find("Ranklist/Image/rank").GetComponent<Text>();
-		Text nn = transform.Find("Ranklist/Image/nickname").GetComponent<Text>();
-		Text gg = transform.Find("Ranklist/Image/gold").GetComponent<Text>();
-		rr.text = string.Empty;
-		nn.text = string.Empty;
-		gg.text = string.Empty;
+		Text rankText = transform.Find("Ranklist/Image/rank").GetComponent<Text>();
+		Text nickNameText = transform.Find("Ranklist/Image/nickname").GetComponent<Text>();
+		Text goldText = transform.Find("Ranklist/Image/gold").GetComponent<Text>();
+		rankText.text = string.Empty;
+		nickNameText.text = string.Empty;
+		goldText.text = string.Empty;
 
-		UpdateRank(rr,nn,gg,playerlist);
+		UpdateRank(rankText,nickNameText,goldText,playerlist);
 	}
 }
