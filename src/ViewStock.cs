@@ -751,29 +751,29 @@ public class ViewStock : MonoBehaviour
 		string path = buy ? "BuyPanel" : "SellPanel";
 		InputField input = transform.Find(path+"/InputField").GetComponent<InputField>();
 		double count = double.Parse (input.text);
-		double max = 0;
+		double step = 0;
 		if (buy) {
 			//最大值
-			double max2 = player.currentGold / currentStock.currentPrice;
+			double max = player.currentGold / currentStock.currentPrice;
 			// Each +/- press moves the amount by 10% of the maximum buyable (or of the held count
 			// when selling), capped at the maximum going up and floored at 1 going down.
-			max = max2 * 0.1f;
+			step = max * 0.1f;
 		}
 		else
 		{
-			max = currentCount * 0.1f;
+			step = currentCount * 0.1f;
 		}
-		count += (add?max:-max);
+		count += (add?step:-step);
 		if (add)
 		{
-			int mm = (int)(player.currentGold / currentStock.currentPrice);
+			int cap = (int)(player.currentGold / currentStock.currentPrice);
 			if (!buy)
 			{
-				mm = (int)currentCount;
+				cap = (int)currentCount;
 			}
-			if (count > mm)
+			if (count > cap)
 			{
-				count = mm;
+				count = cap;
 			}
 		}
 		else
@@ -783,13 +783,13 @@ public class ViewStock : MonoBehaviour
 				count = 1;
 			}
 		}
-		int mc = (int)(count);
+		int amount = (int)count;
 		if (!buy)
 		{
 			transform.Find(path + "/LoseText").GetComponent<Text>().text =
-				GetNum(mc * (currentStock.currentPrice - currentStock.averageCost), true);
+				GetNum(amount * (currentStock.currentPrice - currentStock.averageCost), true);
 		}
-		input.text = mc.ToString();
+		input.text = amount.ToString();
 	}
 
 	public void ReStart(bool restart)
