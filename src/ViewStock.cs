@@ -669,12 +669,11 @@ public class ViewStock : MonoBehaviour
 		if (yes)
 		{
 			MagicBox mb = mbox[content];
-			float lv = mb.chance;
 			// The integer Range excludes its upper bound, so this gives 1..100. A chance of 30
 			// therefore wins on 30 of the 100 values.
-			int index = UnityEngine.Random.Range(1, 101);//[1,100]
-			Debug.Log(lv+"+"+index);
-			if (index <= lv)
+			int roll = UnityEngine.Random.Range(1, 101);//[1,100]
+			Debug.Log(mb.chance+"+"+roll);
+			if (roll <= mb.chance)
 			{
 				ShowTip("成功,资金增加"+ mb.winShift + "%");
 				music.Play ("魔盒盈利");
@@ -813,16 +812,16 @@ public class ViewStock : MonoBehaviour
 		TextAsset t = Resources.Load<TextAsset> (path);
 		// Config text is split into records on '*' and into fields on '#'. Element 0, before the
 		// first '*', is skipped.
-		string[] stockLines = t.text.Split ('*');
-		for (int i = 1; i < stockLines.Length; i++)
+		string[] lines = t.text.Split ('*');
+		for (int i = 1; i < lines.Length; i++)
 		{
 			MagicBox m = new MagicBox();
-			string[] db = stockLines[i].Split('#');
-			m.nickName = db[0];
-			m.winShift = float.Parse(db[1].Replace("%", string.Empty));
-			m.chance = float.Parse(db[2].Replace("%", string.Empty));
-			m.loseShift = float.Parse(db[3].Replace("%", string.Empty));
-			m.hope = float.Parse(db[5]);
+			string[] fields = lines[i].Split('#');
+			m.nickName = fields[0];
+			m.winShift = float.Parse(fields[1].Replace("%", string.Empty));
+			m.chance = float.Parse(fields[2].Replace("%", string.Empty));
+			m.loseShift = float.Parse(fields[3].Replace("%", string.Empty));
+			m.hope = float.Parse(fields[5]);
 			mbox.Add(m.nickName, m);
 		}
 	}
