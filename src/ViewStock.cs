@@ -250,15 +250,15 @@ public class ViewStock : MonoBehaviour
 		music.Play("新一天开始");
 		date = date.AddDays (1);
 		player.time = GetDate ();
-		List<Stock> lsl = new List<Stock>();
+		List<Stock> shownStocks = new List<Stock>();
 		if (next != "first")
 		{
-			lsl.Add(stock[next]);
+			shownStocks.Add(stock[next]);
 		}
 		//更新UI颜色显示
-		EnableOther (lsl);
-		for (int j = 0; j < lsl.Count; j++) {
-			Stock st = lsl [j];
+		EnableOther (shownStocks);
+		for (int j = 0; j < shownStocks.Count; j++) {
+			Stock st = shownStocks [j];
 			if (st.content == next) {
 				st.rose = UnityEngine.Random.Range (st.minPercent, st.maxPercent);
 				
@@ -354,14 +354,14 @@ public class ViewStock : MonoBehaviour
 		player.allGold = player.currentGold + gold;
 		UpdateUI ();
 		//选择下一个新闻
-		List<string> contentList = lsl.Select (t => t.content).ToList ();
+		List<string> contentList = shownStocks.Select (t => t.content).ToList ();
 		// The next news is drawn from the content of the stocks shown today. Stocks are keyed by
 		// content, so stock[next] finds the affected stock on the following refresh.
 		next =  contentList [UnityEngine.Random.Range (0, contentList.Count)];
 		UseText(transform.Find("NewContentText").GetComponent<Text>(),next);
 	}
 
-	private void EnableOther(List<Stock> lsl)
+	private void EnableOther(List<Stock> shownStocks)
 	{
 		//启动旧的股票
 		//创建不够7个的股票
@@ -369,14 +369,14 @@ public class ViewStock : MonoBehaviour
 		List<Stock> valueList = stock.Values.ToList ();
 		for (int i = 0; i < valueList.Count; i++) {
 			if (valueList [i].count > 0) {
-				bool add = false;
-				for (int j = 0; j < lsl.Count; j++) {
-					if (lsl [j].nickName == valueList [i].nickName) {
-						add = true;
+				bool contain = false;
+				for (int j = 0; j < shownStocks.Count; j++) {
+					if (shownStocks [j].nickName == valueList [i].nickName) {
+						contain = true;
 					}
 				}
-				if (!add) {
-					lsl.Add(valueList[i]);
+				if (!contain) {
+					shownStocks.Add(valueList[i]);
 					valueList [i].node.gameObject.SetActive (true);
 				}
 			} else {
@@ -387,12 +387,12 @@ public class ViewStock : MonoBehaviour
 		// duplicate pick. This needs at least seven stocks in the dictionary, or the retries never
 		// end.
 		for (int j = 0; j < 7; j++) {
-			if (lsl.Count >= 7)
+			if (shownStocks.Count >= 7)
 				break;
 			Stock s = valueList [UnityEngine.Random.Range (0, valueList.Count)];
 			bool contain = false;
-			for (int i = 0; i < lsl.Count; i++) {
-				if (lsl[i].nickName == s.nickName) {
+			for (int i = 0; i < shownStocks.Count; i++) {
+				if (shownStocks[i].nickName == s.nickName) {
 					contain = true;
 				}
 			}
@@ -400,16 +400,16 @@ public class ViewStock : MonoBehaviour
 				j--;
 			} else {
 				s.node.gameObject.SetActive (true);
-				lsl.Add (s);
+				shownStocks.Add (s);
 			}
 		}
 		if (next != "first")
 		{
 			stock[next].node.gameObject.SetActive (true);
 		}
-		// When a news stock exists it was added to lsl first, so the buy/sell panel attaches to
-		// the stock the news is about.
-		currentStock = lsl[0];
+		// When a news stock exists it was added to shownStocks first, so the buy/sell panel
+		// attaches to the stock the news is about.
+		currentStock = shownStocks[0];
 		sell_buy.parent = currentStock.node;
 		currentStock.node.SetAsFirstSibling ();
 		sell_buy.gameObject.SetActive (true);
