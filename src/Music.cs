@@ -23,13 +23,13 @@ public class Music : MonoBehaviour {
         }
     }
 
-    public void Play(string nickname, bool bg = false) {
+    public void Play(string clipName, bool bg = false) {
         if (bg) {
-            BGsource.clip = dic[nickname];
+            BGsource.clip = dic[clipName];
             BGsource.Play();
         } else {
-            source.clip = dic[nickname];
-            if(nickname == "新一天开始" || nickname == "魔盒亏损" || nickname == "魔盒盈利") {
+            source.clip = dic[clipName];
+            if(clipName == "新一天开始" || clipName == "魔盒亏损" || clipName == "魔盒盈利") {
                 // Background is muted for the clip length minus half a second, so it comes back
                 // just before these sounds end.
                 StartCoroutine(WaitBG(source.clip.length - 0.5f));
