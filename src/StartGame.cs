@@ -21,7 +21,7 @@ public class StartGame : MonoBehaviour {
         vs.music.Init();
         vs.music.Play("开屏音乐-金钱", true);
 
-        var list = new System.Collections.Generic.List<string>        {
+        var list = new System.Collections.Generic.List<string> {
             "当你在凝视深渊的时候，深渊也正在凝视你。","其实人跟树是一样的，越是向往高处的阳光，它的根就越要伸向黑暗的地底。",
             "由于爱所做出的事，总发生在善恶的彼岸。","谁终将声震人间，必长久深自缄默；谁终将点燃闪电，必长久如云漂泊。",
             "那些没有消灭你的东西，会使你变得更强壮。", "你遭受了痛苦，你也不要向人诉说，以求同情，因为一个有独特性的人，连他的痛苦都是独特的，深刻的，不易被人了解。"
@@ -68,7 +68,7 @@ public class StartGame : MonoBehaviour {
         transform.Find("SelectRole/Role1").GetComponent<Button>().onClick.AddListener(() => {
             vs.music.Play("UI操作按键音", false);
             selectionObj.parent = transform.Find("SelectRole/Role1");
-            selectionObj.transform.localPosition = Vector2.zero;
+            selectionObj.localPosition = Vector2.zero;
             // First sibling draws the marker behind the role's other children.
             selectionObj.SetAsFirstSibling();
         });
@@ -76,14 +76,14 @@ public class StartGame : MonoBehaviour {
         transform.Find("SelectRole/Role2").GetComponent<Button>().onClick.AddListener(() => {
             vs.music.Play("UI操作按键音", false);
             selectionObj.parent = transform.Find("SelectRole/Role2");
-            selectionObj.transform.localPosition = Vector2.zero;
+            selectionObj.localPosition = Vector2.zero;
             selectionObj.SetAsFirstSibling();
         });
 
         transform.Find("SelectRole/Role3").GetComponent<Button>().onClick.AddListener(() => {
             vs.music.Play("UI操作按键音", false);
             selectionObj.parent = transform.Find("SelectRole/Role3");
-            selectionObj.transform.localPosition = Vector2.zero;
+            selectionObj.localPosition = Vector2.zero;
             selectionObj.SetAsFirstSibling();
         });
 
@@ -96,19 +96,19 @@ public class StartGame : MonoBehaviour {
             Player p = new Player();
             var parentname = selectionObj.parent.name;
             // Graduate is kept if the parent name matches none of the three roles.
-            Job enumjob = Job.Graduate;
+            Job job = Job.Graduate;
             transform.Find("Stock/RolePanel/AddressImage").GetComponent<Image>().sprite = Resources.Load<Sprite>("Config/Icon/Address1");
             if(parentname == "Role1") {
-                enumjob = Job.Graduate;
+                job = Job.Graduate;
                 transform.Find("Stock/RolePanel/BG/RoleHead").GetComponent<Image>().sprite = Resources.Load<Sprite>("Config/Icon/Role1");
             } else if(parentname == "Role2") {
-                enumjob = Job.Director;
+                job = Job.Director;
                 transform.Find("Stock/RolePanel/BG/RoleHead").GetComponent<Image>().sprite = Resources.Load<Sprite>("Config/Icon/Role2");
             } else if (parentname == "Role3") {
-                enumjob = Job.Manager;
+                job = Job.Manager;
                 transform.Find("Stock/RolePanel/BG/RoleHead").GetComponent<Image>().sprite = Resources.Load<Sprite>("Config/Icon/Role3");
             }
-            vs.StartGame(enumjob);
+            vs.StartGame(job);
         });
     }
 }

@@ -128,9 +128,9 @@ public class ViewStock : MonoBehaviour
 	void UpdateStockText(Stock st)
 	{
 		//更新股票信息
-		UseText(st.node.transform.Find("NickName").GetComponent<Text>(),
+		UseText(st.node.Find("NickName").GetComponent<Text>(),
 			st.nickName);
-		UseText (st.node.transform.Find ("CurrentPrice").GetComponent<Text> (),
+		UseText (st.node.Find ("CurrentPrice").GetComponent<Text> (),
 			GetNum (st.currentPrice));
 		string num = string.Empty;
 		if (st.rose > 0) {
@@ -147,14 +147,14 @@ public class ViewStock : MonoBehaviour
 			st.roseImage.sprite = null;
 		}
 		num += GetNum (st.rose * 100)+ "%</color>";
-		UseText (st.node.transform.Find ("Rose").GetComponent<Text> (),
+		UseText (st.node.Find ("Rose").GetComponent<Text> (),
 			num);
 
-		UseText (st.node.transform.Find ("RosePrice").GetComponent<Text> (),
+		UseText (st.node.Find ("RosePrice").GetComponent<Text> (),
 			GetNum (st.rosePrice));
-		UseText (st.node.transform.Find ("Count").GetComponent<Text> (),
+		UseText (st.node.Find ("Count").GetComponent<Text> (),
 			GetNum (st.count));
-		UseText (st.node.transform.Find ("AverageCost").GetComponent<Text> (),
+		UseText (st.node.Find ("AverageCost").GetComponent<Text> (),
 			st.count <= 0 ? "0" : GetNum (st.averageCost));
 	}
 
